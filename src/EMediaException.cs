@@ -1,0 +1,51 @@
+using System;
+
+namespace ObneVik
+{
+    /// <summary>
+    /// Exception raised by a device transport, carrying an ExCases reason and the source line and
+    /// file it was raised from, so callers can react to the reason rather than the message.
+    /// </summary>
+    public class EMediaException : Exception
+    {
+        public enum ExCases
+        {
+            Unknown,
+            NoData,
+            Enumerate,
+            NoDevSelected,
+            Configure,
+            Closing,
+            Read,
+            Write,
+            Common,
+            Closed,
+            Open
+        };
+
+        /// <summary>
+        /// Set only through constructors; the properties below expose it read-only.
+        /// </summary>
+        private ExCases eCase;
+        private int iLine;
+        private string sFile;
+
+        public int Line
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return iLine; }
+        }
+
+        public string File
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return sFile; }
+        }
+
+        public ExCases Case
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return eCase; }
+        }
+    }
+}
