@@ -30,6 +30,19 @@ namespace ObneVik
         private int iLine;
         private string sFile;
 
+        public EMediaException(ExCases aCase, int aLine, string aMessage)
+            : base(aMessage)
+        {
+            eCase = aCase;
+            iLine = aLine;
+        }
+
+        public EMediaException(string aMessage, ExCases aCase)
+            : base(aMessage)
+        {
+            eCase = aCase;
+        }
+
         public int Line
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
