@@ -149,7 +149,7 @@ namespace ObneVik
             smin = s.IndexOf(ltag);
             if (smin < 0)
                 return null;
-            smax = s.IndexOf(';', smin + ltag.Length);
+            smax = s.IndexOf(ltag.Insert(1, "/"), smin + ltag.Length);
             if (smax < 0)
                 return null;
 

@@ -17,7 +17,7 @@ namespace ObneVik
         public DateTime RecvTime;
 
         /// <summary>
-        /// Returns object, so callers must cast back to PendState. RecvTime is not assigned here.
+        /// Returns object, so callers must cast back to PendState.
         /// </summary>
         public object Clone()
         {
@@ -28,6 +28,7 @@ namespace ObneVik
             ret.EndVel = this.EndVel;
             ret.FeedRateOverride = this.FeedRateOverride;
             ret.ButActive = this.ButActive;
+            ret.RecvTime = this.RecvTime;
 
             return ret;
         }
