@@ -15,8 +15,6 @@ namespace ObneVik.Stubs
 {
     public class Pendant : IDisposable
     {
-        public const int cPort = 5000;
-
         private UdpClient oUnicast;
         private UdpClient oBroadcast;
         private string sSerial;
@@ -34,11 +32,11 @@ namespace ObneVik.Stubs
             oOut = aOut;
             oCRCTool.Init(CRCTool.CRCCode.CRC16_MODBUS);
 
-            oUnicast = new UdpClient(new IPEndPoint(aAddress, cPort));
+            oUnicast = new UdpClient(new IPEndPoint(aAddress, DiscoveryUDP.cPort));
             // Every pendant on this machine shares the broadcast address and port
             oBroadcast = new UdpClient();
             oBroadcast.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            oBroadcast.Client.Bind(new IPEndPoint(CommUDP.cBroadcast, cPort));
+            oBroadcast.Client.Bind(new IPEndPoint(CommUDP.cBroadcast, DiscoveryUDP.cPort));
 
             new Thread(() => Listen(oUnicast)) { IsBackground = true }.Start();
             new Thread(() => Listen(oBroadcast)) { IsBackground = true }.Start();
@@ -124,7 +122,7 @@ namespace ObneVik.Stubs
                 wState[i] = (uint)long.Parse(aArgs[i + 3]);
 
             new Pendant(wAddress, wSerial, wVersion, wState, Console.Out);
-            Console.WriteLine("Pendant " + wSerial + " on " + wAddress + ":" + cPort + "; Ctrl+C stops it");
+            Console.WriteLine("Pendant " + wSerial + " on " + wAddress + ":" + DiscoveryUDP.cPort + "; Ctrl+C stops it");
             Thread.Sleep(Timeout.Infinite);
         }
     }
