@@ -21,7 +21,6 @@ namespace ObneVik
         /// </summary>
         public DevDescr Connected
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 if (!oComm.connected)
@@ -30,19 +29,16 @@ namespace ObneVik
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public DevMediaUDP()
         {
             oComm = new CommUDP();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Dispose()
         {
             Disconnect();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private IPDevDescr FindDevice(DevDescr aDevice)
         {
             List<DevDescr> wFound = DiscoveryUDP.Search(aDevice.Family);
@@ -56,7 +52,6 @@ namespace ObneVik
             return null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public DevDescr Connect(DevDescr aDevice)
         {
             // Cleared first so a failed connect never leaves the previous device reported as
@@ -88,14 +83,12 @@ namespace ObneVik
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Disconnect()
         {
             oComm.close();
             oDevice = null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void SendPacket(byte[] aBytes)
         {
             if (oComm == null)
@@ -113,21 +106,18 @@ namespace ObneVik
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SendBroadcast(byte[] aData)
         {
             CommUDP wComm = new CommUDP();
             wComm.send_bcast(aData, cPort);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SendBroadcast(byte[] aData, ushort aPort)
         {
             CommUDP wComm = new CommUDP();
             wComm.send_bcast(aData, aPort);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public byte[] ReadData(uint aSize)
         {
             try
@@ -148,13 +138,11 @@ namespace ObneVik
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Flush()
         {
             oComm.flush();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string GetMessage(int aIndex)
         {
             return ResourceStrings.Strings.Get(aIndex);
