@@ -268,7 +268,7 @@ namespace ObneVik
 			asnapshot.ActiveAxis = Convertor.ToUInt32(Buf, 8);
 			// The encoder position is signed, so the raw word is reinterpreted as Int32.
 			asnapshot.EncPos = (Int32)Convertor.ToUInt32(Buf, 12);
-			asnapshot.EndVel = (uint)Convertor.ToUInt32(Buf, 16);
+			asnapshot.EndVel = Convertor.ToUInt32(Buf, 16);
 			asnapshot.FeedRateOverride = Convertor.ToUInt32(Buf, 20);
 			asnapshot.RecvTime = DateTime.Now;
 			return asnapshot;
@@ -287,7 +287,7 @@ namespace ObneVik
 					if (mPendMedia!=null)
 					{
 						// пробуем считать данные
-						byte[] aData=(byte[])mPendMedia.ReadData(2);
+						byte[] aData=mPendMedia.ReadData(2);
 						// Waiting exits as soon as the connection is lost, so Disconnect ends the
 						// thread without blocking here.
 						while (aData==null)
@@ -296,7 +296,7 @@ namespace ObneVik
 							// для устройств без готовности
 							Thread.Sleep(10);
 							// попробовать ещё раз
-							aData=(byte[])mPendMedia.ReadData(2);
+							aData=mPendMedia.ReadData(2);
 						}
 						// A valid packet carries its CRC in the last two bytes, so the CRC over
 						// the whole buffer is zero; shorter packets or bad sums are dropped
