@@ -36,7 +36,7 @@ namespace ObneVik
         public const int cFRODefMax = 100;
         private short[] iLogging = new short[1];
         // 0-номер, 1-мин, 2 - макс
-        private short[] iFROData = new short[3] { cFROEmpty, 0, cFRODefMax };        
+        private short[] iFROData = new short[3] { cFROEmpty, cFRODefMin, cFRODefMax };        
 
         public short FRONum
         {
