@@ -132,9 +132,9 @@ namespace ObneVik
             {
                 throw new EMediaException(ex.Message, EMediaException.ExCases.Read);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                throw new EMediaException(ex.Message, EMediaException.ExCases.Read);
             }
         }
 
